@@ -1,0 +1,8 @@
+namespace DormeVia.Access;
+
+internal enum AccessType
+{
+	Everyone,
+	OwnerOnly,
+	WardAccess
+}

@@ -1,0 +1,223 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using BepInEx.Configuration;
+using HarmonyLib;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static DormeVia.Tests.World;
+
+namespace DormeVia.Tests;
+
+public class JobTests
+{
+	[Fact]
+	public void J01_Start_binds_syncs_patches_every_target()
+	{
+		Assert.Equal(11, Loaded.Config.Count);
+		Assert.Equal(["Ward", "Charge", "Raid"], Loaded.Config.Keys.Select(k => k.Section).Distinct());
+		var peer = new ZNetPeer();
+		ZNet.instance.OnNewConnection(peer);
+		var (name, parameters) = Assert.Single(peer.m_rpc.m_queue);
+		Assert.Equal(("org.cyvolio.wards", "1.0.0"), (name, parameters[0]));
+		var synced = (Dictionary<ConfigDefinition, string>)parameters[2];
+		Assert.Equal(10, synced.Count);
+		Assert.DoesNotContain(new ConfigDefinition("Charge", "Tooltip key"), synced.Keys);
+		foreach (var method in typeof(Plugin).Assembly.GetTypes().SelectMany(AccessTools.GetDeclaredMethods))
+		foreach (var target in method.GetCustomAttributes<HarmonyPatch>())
+		{
+			var info = Harmony.GetPatchInfo(AccessTools.Method(target.info.declaringType, target.info.methodName));
+			Assert.Contains(info.Prefixes.Concat(info.Postfixes).Concat(info.Finalizers), p => p.PatchMethod == method);
+		}
+	}
+
+	[Fact]
+	public void J02_Ward_radius()
+	{
+		var ward = Ward();
+		Assert.Equal((50, 50), (ward.m_radius, ward.m_areaMarker.m_radius));
+		Assert.Equal(10, Add<PrivateArea>(NewPlace(), a => a.m_ownerFaction = Character.Faction.ForestMonsters).m_radius);
+	}
+
+	[Fact]
+	public void J03_Radius_marker_toggles_with_H()
+	{
+		var ward = Ward();
+		Owner.transform.position = ward.transform.position;
+		Assert.Contains("[<color=yellow>H</color>] show radius", ward.GetHoverText());
+		Input.down.Add(KeyCode.H);
+		MonoBehaviour.Frame();
+		var shown = ward.m_markerShown;
+		MonoBehaviour.Frame(0.4f);
+		Assert.Equal(shown + 1, ward.m_markerShown);
+		Assert.Contains("hide radius", ward.GetHoverText());
+		Input.down.Add(KeyCode.H);
+		MonoBehaviour.Frame(0.4f);
+		shown = ward.m_markerShown;
+		MonoBehaviour.Frame(0.4f);
+		Assert.Equal(shown, ward.m_markerShown);
+	}
+
+	[Fact]
+	public void J04_Too_close_ward_stays_off()
+	{
+		var active = Ward();
+		var near = Ward(at: new Vector3(active.transform.position.x + 60, 0, 0));
+		Assert.False(near.IsEnabled());
+		Assert.Equal("Too close to another ward", Owner.m_lastMessage);
+		Assert.True(Ward(at: new Vector3(active.transform.position.x + 101, 0, 0)).IsEnabled());
+	}
+
+	[Fact]
+	public void J05_Permitted_player_cannot_remove_ward()
+	{
+		var piece = Ward().m_piece;
+		Assert.False(As(Friend, piece.CanBeRemoved));
+		Assert.True(piece.CanBeRemoved());
+		Player.m_debugMode = true;
+		Assert.True(As(Friend, piece.CanBeRemoved));
+		Player.m_debugMode = false;
+	}
+
+	[Fact]
+	public void J06_Creator_cycles_access_type()
+	{
+		var ward = Ward();
+		var door = Add<Door>(ward.transform.position);
+		Assert.False(door.Interact(Owner, false, true));
+		Assert.Contains("Access type: <color=yellow>everyone", door.GetHoverText());
+		As(Stranger, () => door.Interact(Stranger, false, true));
+		Assert.Contains("everyone", door.GetHoverText());
+		var incinerator = Add<Incinerator>(ward.transform.position);
+		incinerator.GetComponent<ZNetView>().Register<long, int>("SetAccessTypeRpc", (_, _, _) => Assert.Fail("changed"));
+		Assert.Null(Add<Container>(ward.transform.position, c => c.m_privacy = Container.PrivacySetting.Private).GetComponent<Access.WardAccessHandler>());
+		Assert.Null(Add<Container>(ward.transform.position, c => c.m_checkGuardStone = false).GetComponent<Access.WardAccessHandler>());
+		Assert.NotNull(Add<Beehive>(ward.transform.position).GetComponent<Access.WardAccessHandler>());
+		Assert.False(Add<Sign>(ward.transform.position).Interact(Owner, false, true));
+	}
+
+	[Fact]
+	public void J07_Access_type_rules_use()
+	{
+		var door = Add<Door>(Ward().transform.position);
+		Assert.Equal((false, true), (As(Stranger, () => door.Interact(Stranger, false, false)), As(Friend, () => door.Interact(Friend, false, false))));
+		door.Interact(Owner, false, true);
+		Assert.True(As(Stranger, () => door.Interact(Stranger, false, false)));
+		door.Interact(Owner, false, true);
+		Assert.Equal((false, true), (As(Friend, () => door.Interact(Friend, false, false)), door.Interact(Owner, false, false)));
+	}
+
+	[Fact]
+	public void J08_Object_hover_text()
+	{
+		var ward = Ward();
+		var door = Add<Door>(ward.transform.position);
+		Assert.Contains("[<color=yellow>$KEY_AltPlace + $KEY_Use</color>] change access", door.GetHoverText());
+		Assert.DoesNotContain("change access", Add<Incinerator>(ward.transform.position).GetLeverHoverText());
+		door.Interact(Owner, false, true);
+		Assert.Contains("Permitted by owner", As(Stranger, door.GetHoverText));
+		door.Interact(Owner, false, true);
+		Assert.Contains("Locked by owner", As(Friend, door.GetHoverText));
+	}
+
+	[Fact]
+	public void J09_Raid_damage()
+	{
+		var ward = Ward();
+		var building = Add<WearNTear>(ward.transform.position);
+		building.Damage(Hit(Stranger, 5));
+		building.Damage(Hit(null, 5));
+		Assert.Equal(100, building.m_health);
+		MonoBehaviour.Frame(3600);
+		building.Damage(Hit(Stranger, 50));
+		building.Damage(Hit(null, 50));
+		Assert.Equal(95, building.m_health);
+	}
+
+	[Fact]
+	public void J10_J11_Raid_block_and_ping()
+	{
+		var ward = Ward();
+		var building = Add<WearNTear>(ward.transform.position);
+		MonoBehaviour.Frame(3600);
+		building.Damage(Hit(Stranger, 200));
+		building.Damage(Hit(Stranger, 200));
+		var ping = Assert.Single(Map.m_pins, p => p.m_pos == building.transform.position);
+		Assert.Equal("<color=red>Raid</color>", ping.m_name);
+		ward.Interact(Owner, false, false);
+		Assert.Equal((true, "Under attack"), (ward.IsEnabled(), Owner.m_lastMessage));
+		Assert.Matches(@"Under attack</color>: <color=yellow>0:05:00</color>\nBuilding is blocked\nRepairing is blocked", ward.GetHoverText());
+		Owner.m_placementGhost = building.gameObject;
+		Owner.UpdatePlacementGhost();
+		Assert.Equal(Player.PlacementStatus.NoBuildZone, Owner.m_placementStatus);
+		Owner.m_hoveringPiece = building.GetComponent<Piece>();
+		Owner.Repair();
+		Assert.Equal(60, building.m_health);
+		MonoBehaviour.Frame(300);
+		Owner.UpdatePlacementGhost();
+		Owner.Repair();
+		Assert.Equal((Player.PlacementStatus.Valid, 100f), (Owner.m_placementStatus, building.m_health));
+		Assert.DoesNotContain(ping, Map.m_pins);
+	}
+
+	[Fact]
+	public void J12_Ward_charges()
+	{
+		var ward = Ward();
+		Assert.Contains("Charge: <color=yellow>1:00:00</color>", ward.GetHoverText());
+		var inventory = ward.GetComponent<Container>().GetInventory();
+		Assert.Equal((3, 1), (inventory.m_width, inventory.m_height));
+		inventory.AddItem(new GameObject("GreydwarfEye"), 1);
+		inventory.AddItem(new GameObject("SurtlingCore"), 1);
+		inventory.AddItem(new GameObject("Wood"), 1);
+		MonoBehaviour.Frame(3);
+		Assert.Equal("Wood", Assert.Single(inventory.GetAllItems()).m_dropPrefab.name);
+		Assert.Contains("Charge: <color=yellow>4:29:57</color>", ward.GetHoverText());
+		Input.held.Add(KeyCode.I);
+		Assert.Contains("\nSurtlingCore: <color=yellow>3:00:00</color>", ward.GetHoverText());
+		Input.held.Clear();
+		ward.Interact(Owner, false, true);
+		Assert.True(ward.GetComponent<Container>().m_inUse);
+	}
+
+	[Fact]
+	public void J13_Client_takes_server_values_until_it_leaves()
+	{
+		var radius = Plugin.Configuration.Radius;
+		radius.Value = 30;
+		var peer = new ZNetPeer();
+		ZNet.instance.OnNewConnection(peer);
+		radius.Value = 50;
+		ZNet.instance.m_isServer = false;
+		peer.m_rpc.Deliver();
+		Assert.Equal(30, radius.Value);
+		Assert.Equal(30, Ward().m_radius);
+		ZNet.instance.Shutdown();
+		ZNet.instance.m_isServer = true;
+		Assert.Equal(50, radius.Value);
+	}
+
+	[Fact]
+	public void J14_Pin_names_show_rich_text()
+	{
+		Assert.True(Map.m_pinPrefab.transform.Find("Name").GetComponent<Text>().supportRichText);
+	}
+
+	[Fact]
+	public void J15_Every_token_resolves_in_English_and_Russian()
+	{
+		Assert.NotNull(Loaded);
+		var tokens = Directory.GetFiles(Path.Combine(Source(), "../../src"), "*.cs", SearchOption.AllDirectories)
+			.SelectMany(f => Regex.Matches(File.ReadAllText(f), @"\$dormevia_\w+")).Select(m => m.Value).ToList();
+		Assert.NotEmpty(tokens);
+		foreach (var language in new[] { "Russian", "English" })
+		{
+			Localization.instance.m_language = language;
+			Assert.All(tokens, t => Assert.DoesNotContain("$", Localization.instance.Localize(t)));
+		}
+		Assert.Equal("Raid", Localization.instance.Localize("$dormevia_raid"));
+	}
+
+	private static string Source([CallerFilePath] string path = "") => Path.GetDirectoryName(path);
+}
