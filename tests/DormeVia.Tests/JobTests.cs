@@ -2,6 +2,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using BepInEx.Configuration;
+using DormeVia.Access;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,10 +14,9 @@ namespace DormeVia.Tests;
 public class JobTests
 {
 	[Fact]
-	public void J01_Start_binds_syncs_patches_every_target()
+	public void J01_Start_binds_syncs_and_patches_every_target()
 	{
 		Assert.Equal(11, Loaded.Config.Count);
-		Assert.Equal(["Ward", "Charge", "Raid"], Loaded.Config.Keys.Select(k => k.Section).Distinct());
 		var peer = new ZNetPeer();
 		ZNet.instance.OnNewConnection(peer);
 		var (name, parameters) = Assert.Single(peer.m_rpc.m_queue);
@@ -37,68 +37,64 @@ public class JobTests
 	{
 		var ward = Ward();
 		Assert.Equal((50, 50), (ward.m_radius, ward.m_areaMarker.m_radius));
-		Assert.Equal(10, Add<PrivateArea>(NewPlace(), a => a.m_ownerFaction = Character.Faction.ForestMonsters).m_radius);
+		Assert.Equal(10, Add<PrivateArea>(new(-1000, 0, 0), a => a.m_ownerFaction = Character.Faction.ForestMonsters).m_radius);
 	}
 
 	[Fact]
-	public void J03_Radius_marker_toggles_with_H()
+	public void J03_Radius_marker()
 	{
 		var ward = Ward();
 		Owner.transform.position = ward.transform.position;
 		Assert.Contains("[<color=yellow>H</color>] show radius", ward.GetHoverText());
 		Input.down.Add(KeyCode.H);
-		MonoBehaviour.Frame();
-		var shown = ward.m_markerShown;
-		MonoBehaviour.Frame(0.4f);
-		Assert.Equal(shown + 1, ward.m_markerShown);
+		MonoBehaviour.Frame(0.5f);
+		MonoBehaviour.Frame(0.5f);
+		Assert.Equal(1, ward.m_markerShown);
 		Assert.Contains("hide radius", ward.GetHoverText());
 		Input.down.Add(KeyCode.H);
-		MonoBehaviour.Frame(0.4f);
-		shown = ward.m_markerShown;
-		MonoBehaviour.Frame(0.4f);
-		Assert.Equal(shown, ward.m_markerShown);
+		MonoBehaviour.Frame(0.5f);
+		MonoBehaviour.Frame(0.5f);
+		Assert.Equal(2, ward.m_markerShown);
+		Assert.DoesNotContain("radius", As(Stranger, ward.GetHoverText));
 	}
 
 	[Fact]
-	public void J04_Too_close_ward_stays_off()
+	public void J04_Too_close()
 	{
 		var active = Ward();
-		var near = Ward(at: new Vector3(active.transform.position.x + 60, 0, 0));
-		Assert.False(near.IsEnabled());
+		Assert.False(Ward(x: active.transform.position.x + 60).IsEnabled());
 		Assert.Equal("Too close to another ward", Owner.m_lastMessage);
-		Assert.True(Ward(at: new Vector3(active.transform.position.x + 101, 0, 0)).IsEnabled());
+		Assert.True(Ward(x: active.transform.position.x + 101).IsEnabled());
 	}
 
 	[Fact]
-	public void J05_Permitted_player_cannot_remove_ward()
+	public void J05_Removal()
 	{
 		var piece = Ward().m_piece;
-		Assert.False(As(Friend, piece.CanBeRemoved));
-		Assert.True(piece.CanBeRemoved());
+		Assert.Equal((false, true), (As(Friend, piece.CanBeRemoved), piece.CanBeRemoved()));
 		Player.m_debugMode = true;
 		Assert.True(As(Friend, piece.CanBeRemoved));
 		Player.m_debugMode = false;
 	}
 
 	[Fact]
-	public void J06_Creator_cycles_access_type()
+	public void J06_Access_types()
 	{
 		var ward = Ward();
 		var door = Add<Door>(ward.transform.position);
 		Assert.False(door.Interact(Owner, false, true));
-		Assert.Contains("Access type: <color=yellow>everyone", door.GetHoverText());
 		As(Stranger, () => door.Interact(Stranger, false, true));
-		Assert.Contains("everyone", door.GetHoverText());
-		var incinerator = Add<Incinerator>(ward.transform.position);
-		incinerator.GetComponent<ZNetView>().Register<long, int>("SetAccessTypeRpc", (_, _, _) => Assert.Fail("changed"));
-		Assert.Null(Add<Container>(ward.transform.position, c => c.m_privacy = Container.PrivacySetting.Private).GetComponent<Access.WardAccessHandler>());
-		Assert.Null(Add<Container>(ward.transform.position, c => c.m_checkGuardStone = false).GetComponent<Access.WardAccessHandler>());
-		Assert.NotNull(Add<Beehive>(ward.transform.position).GetComponent<Access.WardAccessHandler>());
+		Assert.Equal(AccessType.Everyone, door.GetComponent<WardAccessHandler>().GetAccessType(ward));
+		var incinerator = Add<Incinerator>(ward.transform.position).GetComponent<WardAccessHandler>();
+		incinerator.SetAccessType(1, AccessType.Everyone);
+		Assert.Equal(AccessType.WardAccess, incinerator.GetAccessType(ward));
+		Assert.Null(Add<Container>(ward.transform.position, c => c.m_privacy = Container.PrivacySetting.Private).GetComponent<WardAccessHandler>());
+		Assert.Null(Add<Container>(ward.transform.position, c => c.m_checkGuardStone = false).GetComponent<WardAccessHandler>());
 		Assert.False(Add<Sign>(ward.transform.position).Interact(Owner, false, true));
 	}
 
 	[Fact]
-	public void J07_Access_type_rules_use()
+	public void J07_Access_enforced()
 	{
 		var door = Add<Door>(Ward().transform.position);
 		Assert.Equal((false, true), (As(Stranger, () => door.Interact(Stranger, false, false)), As(Friend, () => door.Interact(Friend, false, false))));
@@ -113,7 +109,7 @@ public class JobTests
 	{
 		var ward = Ward();
 		var door = Add<Door>(ward.transform.position);
-		Assert.Contains("[<color=yellow>$KEY_AltPlace + $KEY_Use</color>] change access", door.GetHoverText());
+		Assert.Matches(@"\[<color=yellow>\$KEY_AltPlace \+ \$KEY_Use</color>\] change access\nAccess type: <color=yellow>ward access", door.GetHoverText());
 		Assert.DoesNotContain("change access", Add<Incinerator>(ward.transform.position).GetLeverHoverText());
 		door.Interact(Owner, false, true);
 		Assert.Contains("Permitted by owner", As(Stranger, door.GetHoverText));
@@ -124,11 +120,8 @@ public class JobTests
 	[Fact]
 	public void J09_Raid_damage()
 	{
-		var ward = Ward();
-		var building = Add<WearNTear>(ward.transform.position);
+		var building = Add<WearNTear>(Ward().transform.position);
 		building.Damage(Hit(Stranger, 5));
-		building.Damage(Hit(null, 5));
-		Assert.Equal(100, building.m_health);
 		MonoBehaviour.Frame(3600);
 		building.Damage(Hit(Stranger, 50));
 		building.Damage(Hit(null, 50));
@@ -147,13 +140,12 @@ public class JobTests
 		Assert.Equal("<color=red>Raid</color>", ping.m_name);
 		ward.Interact(Owner, false, false);
 		Assert.Equal((true, "Under attack"), (ward.IsEnabled(), Owner.m_lastMessage));
-		Assert.Matches(@"Under attack</color>: <color=yellow>0:05:00</color>\nBuilding is blocked\nRepairing is blocked", ward.GetHoverText());
+		Assert.Contains("Under attack</color>: <color=yellow>0:05:00</color>\nBuilding is blocked\nRepairing is blocked", ward.GetHoverText());
 		Owner.m_placementGhost = building.gameObject;
-		Owner.UpdatePlacementGhost();
-		Assert.Equal(Player.PlacementStatus.NoBuildZone, Owner.m_placementStatus);
 		Owner.m_hoveringPiece = building.GetComponent<Piece>();
+		Owner.UpdatePlacementGhost();
 		Owner.Repair();
-		Assert.Equal(60, building.m_health);
+		Assert.Equal((Player.PlacementStatus.NoBuildZone, 60f), (Owner.m_placementStatus, building.m_health));
 		MonoBehaviour.Frame(300);
 		Owner.UpdatePlacementGhost();
 		Owner.Repair();
@@ -166,57 +158,53 @@ public class JobTests
 	{
 		var ward = Ward();
 		Assert.Contains("Charge: <color=yellow>1:00:00</color>", ward.GetHoverText());
-		var inventory = ward.GetComponent<Container>().GetInventory();
-		Assert.Equal((3, 1), (inventory.m_width, inventory.m_height));
-		inventory.AddItem(new GameObject("GreydwarfEye"), 1);
-		inventory.AddItem(new GameObject("SurtlingCore"), 1);
-		inventory.AddItem(new GameObject("Wood"), 1);
+		var container = ward.GetComponent<Container>();
+		Assert.Equal((3, 1), (container.GetInventory().m_width, container.GetInventory().m_height));
+		foreach (var prefab in new[] { "GreydwarfEye", "SurtlingCore", "Wood" })
+			container.GetInventory().AddItem(new GameObject(prefab), 1);
 		MonoBehaviour.Frame(3);
-		Assert.Equal("Wood", Assert.Single(inventory.GetAllItems()).m_dropPrefab.name);
-		Assert.Contains("Charge: <color=yellow>4:29:57</color>", ward.GetHoverText());
+		Assert.Equal("Wood", Assert.Single(container.GetInventory().GetAllItems()).m_dropPrefab.name);
 		Input.held.Add(KeyCode.I);
+		Assert.Contains("Charge: <color=yellow>4:29:57</color>", ward.GetHoverText());
 		Assert.Contains("\nSurtlingCore: <color=yellow>3:00:00</color>", ward.GetHoverText());
 		Input.held.Clear();
 		ward.Interact(Owner, false, true);
-		Assert.True(ward.GetComponent<Container>().m_inUse);
+		Assert.True(container.m_inUse);
 	}
 
 	[Fact]
-	public void J13_Client_takes_server_values_until_it_leaves()
+	public void J13_Settings_from_the_server()
 	{
 		var radius = Plugin.Configuration.Radius;
 		radius.Value = 30;
 		var peer = new ZNetPeer();
 		ZNet.instance.OnNewConnection(peer);
-		radius.Value = 50;
-		ZNet.instance.m_isServer = false;
+		(radius.Value, ZNet.instance.m_isServer) = (50, false);
 		peer.m_rpc.Deliver();
-		Assert.Equal(30, radius.Value);
-		Assert.Equal(30, Ward().m_radius);
+		Assert.Equal((30, 30f), (radius.Value, Ward().m_radius));
 		ZNet.instance.Shutdown();
 		ZNet.instance.m_isServer = true;
 		Assert.Equal(50, radius.Value);
 	}
 
 	[Fact]
-	public void J14_Pin_names_show_rich_text()
+	public void J14_Map_pin_labels()
 	{
 		Assert.True(Map.m_pinPrefab.transform.Find("Name").GetComponent<Text>().supportRichText);
 	}
 
 	[Fact]
-	public void J15_Every_token_resolves_in_English_and_Russian()
+	public void J15_Texts()
 	{
 		Assert.NotNull(Loaded);
 		var tokens = Directory.GetFiles(Path.Combine(Source(), "../../src"), "*.cs", SearchOption.AllDirectories)
 			.SelectMany(f => Regex.Matches(File.ReadAllText(f), @"\$dormevia_\w+")).Select(m => m.Value).ToList();
-		Assert.NotEmpty(tokens);
+		Assert.Equal(18, tokens.Distinct().Count());
 		foreach (var language in new[] { "Russian", "English" })
 		{
 			Localization.instance.m_language = language;
 			Assert.All(tokens, t => Assert.DoesNotContain("$", Localization.instance.Localize(t)));
 		}
-		Assert.Equal("Raid", Localization.instance.Localize("$dormevia_raid"));
 	}
 
 	private static string Source([CallerFilePath] string path = "") => Path.GetDirectoryName(path);

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DormeVia.Tests;
 
-// The host: boots the plug-in once as BepInEx does, then sets up the game's objects, each at a new place.
+// The host: boots the plug-in once as BepInEx does, then sets up the game's objects, each ward at a new place.
 internal static class World
 {
 	public static readonly Player Owner = NewPlayer(1), Friend = NewPlayer(2), Stranger = NewPlayer(3);
@@ -13,7 +13,7 @@ internal static class World
 	public static readonly Minimap Map = new GameObject().AddComponent<Minimap>();
 	private static float _lastPlace;
 
-	public static Vector3 NewPlace() => new(_lastPlace += 1000, 0, 0);
+	static World() => Player.m_localPlayer = Owner;
 
 	private static Player NewPlayer(long id)
 	{
@@ -36,13 +36,13 @@ internal static class World
 		return component;
 	}
 
-	// A ward that Owner placed (or that stood before the plug-in) and switched on, with Friend permitted.
-	public static PrivateArea Ward(bool placed = true, Vector3? at = null)
+	// A ward of Owner's, placed by Owner (or standing before the plug-in) and switched on, with Friend permitted.
+	public static PrivateArea Ward(bool placed = true, float? x = null)
 	{
-		var ward = Add<PrivateArea>(at ?? NewPlace());
-		ward.m_piece.m_creator = Owner.m_playerID;
-		if (placed) ward.m_piece.SetCreator(Owner.m_playerID);
-		As(Owner, () => ward.Interact(Owner, false, false));
+		var ward = Add<PrivateArea>(new(x ?? (_lastPlace += 1000), 0, 0));
+		ward.m_piece.m_creator = 1;
+		if (placed) ward.m_piece.SetCreator(1);
+		ward.Interact(Owner, false, false);
 		As(Friend, () => ward.Interact(Friend, false, false));
 		return ward;
 	}
@@ -50,8 +50,9 @@ internal static class World
 	public static T As<T>(Player player, Func<T> action)
 	{
 		Player.m_localPlayer = player;
-		try { return action(); }
-		finally { Player.m_localPlayer = Owner; }
+		var result = action();
+		Player.m_localPlayer = Owner;
+		return result;
 	}
 
 	public static HitData Hit(Character attacker, float damage) => new() { m_attacker = attacker, m_damage = damage };
