@@ -234,10 +234,9 @@ public class Container : MonoBehaviour
 	public PrivacySetting m_privacy = PrivacySetting.Public;
 	public bool m_checkGuardStone = true;
 	public string m_name = "Chest";
-	public int m_width = 4, m_height = 2;
 	public Inventory m_inventory;
 	public bool m_inUse;
-	void Awake() => m_inventory = new(m_name, null, m_width, m_height);
+	void Awake() { }
 	public Inventory GetInventory() => m_inventory;
 	public bool Interact(Humanoid character, bool hold, bool alt) => m_inUse = PrivateArea.CheckAccess(transform.position);
 	public string GetHoverText() => m_name;
