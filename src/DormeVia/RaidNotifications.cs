@@ -23,7 +23,7 @@ internal class RaidNotifications
 
 	private void RPC_RaidPing(PrivateArea area, Vector3 point)
 	{
-		if (Player.m_localPlayer == null || !area.HaveAccess(Player.m_localPlayer)) return;
+		if (Player.m_localPlayer == null || !area.HaveLocalAccess()) return;
 
 		var label = Localization.instance.Localize("<color=red>$dormevia_raid</color>");
 		_pings.Add((Minimap.instance.AddPin(point, Minimap.PinType.Ping, label, false, false), Time.time));
