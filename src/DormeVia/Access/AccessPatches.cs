@@ -98,7 +98,7 @@ internal class InteractionPatches
 	[HarmonyPatch(typeof(TeleportWorld), nameof(TeleportWorld.Interact))]
 	[HarmonyPatch(typeof(Fermenter), nameof(Fermenter.Interact))]
 	[HarmonyPrefix]
-	static bool Interact_Perfixes(Component __instance, bool alt)
+	static bool Interact_Prefixes(Component __instance, bool alt)
 	{
 		if (__instance is Container && 
 		    __instance.GetComponentInChildren<PrivateArea>() != null)
@@ -142,7 +142,7 @@ internal class InteractionPatches
 				if (access.canChangeAccessType)
 					_stringBuilder.Append("\n[<color=yellow>$KEY_AltPlace + $KEY_Use</color>] $dormevia_change_access");
 
-				_stringBuilder.Append($"\n$dormevia_access_type: <color=yellow>{GetAccesTimeText(accessType)} </color>");
+				_stringBuilder.Append($"\n$dormevia_access_type: <color=yellow>{GetAccessTypeText(accessType)} </color>");
 			}
 			else if (!privateArea.HaveLocalAccess() && accessType == AccessType.Everyone)
 			{
@@ -157,7 +157,7 @@ internal class InteractionPatches
 		}
 	}
 
-	private static string GetAccesTimeText(AccessType accessType)
+	private static string GetAccessTypeText(AccessType accessType)
 	{
 		return accessType switch
 		{
