@@ -80,7 +80,7 @@ internal class AccessPatches
 	[HarmonyPatch(typeof(Fermenter), nameof(Fermenter.GetHoverText))]
 	[HarmonyPatch(typeof(Incinerator), nameof(Incinerator.GetLeverHoverText))]
 	[HarmonyFinalizer]
-	static void InteractionMethodsPostfixes()
+	static void InteractionMethodsFinalizers()
 	{
 		_currentAccessingObject = null;
 	}
