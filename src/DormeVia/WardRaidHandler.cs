@@ -31,7 +31,7 @@ internal class WardRaidHandler : MonoBehaviour
 		_allHandlers.Add(this);
 	}
 
-	private void RPC_UpdateLastDamagedTime(long obj)
+	private void RPC_UpdateLastDamagedTime(long sender)
 	{
 		_area.m_nview.GetZDO().Set(LastDamagedTimeKey, (float)ZNet.instance.GetTimeSeconds());
 	}

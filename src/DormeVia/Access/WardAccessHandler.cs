@@ -62,7 +62,7 @@ internal class WardAccessHandler : MonoBehaviour
 		_netView.InvokeRPC(SetAccessTypeRpc, playerId, (int) accessType);
 	}
 	
-	private void OnSetAccessTypeRpc(long arg1, long playerId, int accessType)
+	private void OnSetAccessTypeRpc(long sender, long playerId, int accessType)
 	{
 		_netView.GetZDO().Set(OwnerZdoKey, playerId);
 		_netView.GetZDO().Set(AccessTypeZdoKey, accessType);
