@@ -138,7 +138,7 @@ internal class WardRaidHandler : MonoBehaviour
 			return !TryGetHandler(__instance.transform.position, out WardRaidHandler handler) || !handler.HandleDamage(__instance, hit);
 		}
 		
-		[HarmonyPriority(800)]
+		[HarmonyPriority(Priority.First)]
 		[HarmonyPrefix]
 		[HarmonyPatch(typeof(PrivateArea), nameof(PrivateArea.Interact))]
 		static bool PrivateArea_Interact(PrivateArea __instance, Humanoid human)
