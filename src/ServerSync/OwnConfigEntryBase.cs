@@ -31,8 +31,7 @@ internal abstract class OwnConfigEntryBase
 
         public void AssignLocalValue(T value)
         {
-            bool internalValue = LocalBaseValue == null;
-            if (internalValue)
+            if (LocalBaseValue == null)
             {
                 Value = value;
             }
