@@ -14,7 +14,7 @@ namespace DormeVia.Tests;
 public class JobTests
 {
 	[Fact]
-	public void J01_Start_binds_syncs_and_patches_every_target()
+	public void Start_binds_syncs_and_patches_every_target()
 	{
 		Assert.Equal(11, Loaded.Config.Count);
 		var peer = new ZNetPeer();
@@ -33,7 +33,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J02_Ward_radius()
+	public void Ward_radius()
 	{
 		var ward = Ward();
 		Assert.Equal((50, 50), (ward.m_radius, ward.m_areaMarker.m_radius));
@@ -41,7 +41,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J03_Radius_marker()
+	public void Radius_marker()
 	{
 		var ward = Ward();
 		Owner.transform.position = ward.transform.position;
@@ -59,7 +59,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J04_Too_close()
+	public void Too_close()
 	{
 		var active = Ward();
 		Assert.False(Ward(x: active.transform.position.x + 60).IsEnabled());
@@ -68,7 +68,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J05_Removal()
+	public void Removal()
 	{
 		var piece = Ward().m_piece;
 		Assert.Equal((false, true), (As(Friend, piece.CanBeRemoved), piece.CanBeRemoved()));
@@ -78,7 +78,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J06_Access_types()
+	public void Access_types()
 	{
 		var ward = Ward();
 		var door = Add<Door>(ward.transform.position);
@@ -94,7 +94,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J07_Access_enforced()
+	public void Access_enforced()
 	{
 		var door = Add<Door>(Ward().transform.position);
 		Assert.Equal((false, true), (As(Stranger, () => door.Interact(Stranger, false, false)), As(Friend, () => door.Interact(Friend, false, false))));
@@ -105,7 +105,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J08_Object_hover_text()
+	public void Object_hover_text()
 	{
 		var ward = Ward();
 		var door = Add<Door>(ward.transform.position);
@@ -118,7 +118,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J09_Raid_damage()
+	public void Raid_damage()
 	{
 		var building = Add<WearNTear>(Ward().transform.position);
 		building.Damage(Hit(Stranger, 5));
@@ -129,7 +129,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J10_J11_Raid_block_and_ping()
+	public void Raid_block_and_ping()
 	{
 		var ward = Ward();
 		var building = Add<WearNTear>(ward.transform.position);
@@ -154,7 +154,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J12_Ward_charges()
+	public void Ward_charges()
 	{
 		var ward = Ward();
 		Assert.Contains("Charge: <color=yellow>1:00:00</color>", ward.GetHoverText());
@@ -173,7 +173,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J13_Settings_from_the_server()
+	public void Settings_from_the_server()
 	{
 		var radius = Plugin.Configuration.Radius;
 		radius.Value = 30;
@@ -188,13 +188,13 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J14_Map_pin_labels()
+	public void Map_pin_labels()
 	{
 		Assert.True(Map.m_pinPrefab.transform.Find("Name").GetComponent<Text>().supportRichText);
 	}
 
 	[Fact]
-	public void J15_Texts()
+	public void Texts()
 	{
 		Assert.NotNull(Loaded);
 		var tokens = Directory.GetFiles(Path.Combine(Source(), "../../src"), "*.cs", SearchOption.AllDirectories)
